@@ -43,9 +43,9 @@ namespace FTPUpload.Tests
         }
 
         //The ini text of one site on this server
-        public string Site(string strSection, string strPassword)
+        public string Site(string strSection, string strPassword, string strDir)
         {
-            return "[" + strSection + "]\nServerIP=127.0.0.1\nPort=" + iPort + "\nUserID=user\nPassword=" + strPassword + "\nDir=/upload\n";
+            return "[" + strSection + "]\nServerIP=127.0.0.1\nPort=" + iPort + "\nUserID=user\nPassword=" + strPassword + "\nDir=" + strDir + "\n";
         }
 
         public void Dispose()
