@@ -163,7 +163,7 @@ namespace FTPNameSpace
                 Directory.CreateDirectory(strFilePath);  //Create desinstance folder                             
             }
 
-            string localPath = strFilePath.EndsWith("\\") ? strFilePath + strFileName : strFilePath + '\\' + strFileName;
+            string localPath = strFilePath.EndsWith("\\") ? strFilePath + strFileName : strFilePath + Path.DirectorySeparatorChar + strFileName;
             if (!IsInsideFolder(strFilePath, localPath))
             {
                 StringBuilder nameMessage = new StringBuilder(DateTime.Now.ToString("hh:mm:ss"));
@@ -180,7 +180,7 @@ namespace FTPNameSpace
                 if (strFilePath.EndsWith("\\"))
                     outputStream = new FileStream(strFilePath + strFileName, FileMode.Create);
                 else
-                    outputStream = new FileStream(strFilePath + '\\' + strFileName, FileMode.Create);
+                    outputStream = new FileStream(strFilePath + Path.DirectorySeparatorChar + strFileName, FileMode.Create);
 
                 FtpWebRequest ftpWebRequest;
                 if (ftpPort == 21)
@@ -222,7 +222,7 @@ namespace FTPNameSpace
                 //Check if the file is too small to be kept
                 try
                 {
-                    FileInfo fileInfo = new FileInfo(strFilePath + "\\" + strFileName);
+                    FileInfo fileInfo = new FileInfo(strFilePath + Path.DirectorySeparatorChar + strFileName);
                     if (fileInfo.Length < (1024 * 10))      //Files smaller than 10k are discarded
                         fileInfo.Delete();
                 }
@@ -249,7 +249,7 @@ namespace FTPNameSpace
                 if (strFilePath.EndsWith("\\"))
                     File.Delete(strFilePath + strFileName);
                 else
-                    File.Delete(strFilePath + '\\' + strFileName);
+                    File.Delete(strFilePath + Path.DirectorySeparatorChar + strFileName);
 
                 return false;
             }

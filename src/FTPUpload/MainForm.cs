@@ -107,6 +107,15 @@ namespace FTPUpload
                 item.Tag = ftp;
                 ShowSite(item);
                 lvSites.Items.Add(item);
+
+                //Check the site for new files every WaitTime ms, from the time the window loads
+                if (ftp.ftpWaitTime > 0)
+                {
+                    Timer timer = new Timer();
+                    timer.Interval = ftp.ftpWaitTime;
+                    timer.Tick += delegate { CheckSite(item); };
+                    Load += delegate { timer.Start(); };
+                }
             }
         }
 
@@ -118,6 +127,52 @@ namespace FTPUpload
             item.SubItems[1].Text = ftp.CompleteCount.ToString();
             item.SubItems[2].Text = ftp.IncompleteCount.ToString();
             item.SubItems[3].Text = ftp.ftpLastAction.ToString();
+        }
+
+        #endregion
+
+        #region Method: CheckSite (Download the new files of the site)
+
+        //Download the files newer than the site's LastModified, oldest first
+        internal void CheckSite(ListViewItem item)
+        {
+            FTP ftp = (FTP)item.Tag;
+
+            ftp.DLFileList = ftp.GetFileList();
+            if (ftp.DLFileList != null)
+            {
+                SortFTPList[] sortList = new SortFTPList[ftp.DLFileList.Length];
+                for (int i = 0; i < sortList.Length; i++)
+                {
+                    sortList[i] = new SortFTPList();
+                    sortList[i].FileName = ftp.DLFileList[i];
+                    sortList[i].LastModified = ftp.GetLastModified(ftp.DLFileList[i]);
+                }
+                Array.Sort(sortList);
+
+                foreach (SortFTPList sortFTP in sortList)
+                {
+                    if (sortFTP.LastModified <= ftp.ftpLastModified)
+                        continue;
+
+                    if (ftp.Download(ftp.ftpLocalDir, sortFTP.FileName))
+                    {
+                        ftp.CompleteCount++;
+                        if (ftp.ftpDeleted == 1)
+                            ftp.Remove(sortFTP.FileName);
+                    }
+                    else
+                        ftp.IncompleteCount++;
+                }
+            }
+
+            if (ftp.m_LastTime > ftp.ftpLastModified)
+            {
+                ftp.ftpLastModified = ftp.m_LastTime;
+                ini.Write(ftp.ftpSection, "LastModified", ftp.ftpLastModified.ToString());
+            }
+            ftp.ftpLastAction = Convert.ToInt64(DateTime.Now.ToString("yyyyMMddHHmmss"));
+            ShowSite(item);
         }
 
         #endregion
