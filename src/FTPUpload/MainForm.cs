@@ -14,7 +14,7 @@ namespace FTPUpload
     {
         #region Controls and Variables
 
-        internal Ini ini;                                  //The Ini configuration file of the FTP sites
+        private Ini ini;                                   //The Ini configuration file of the FTP sites
         internal ListView lvSites;                         //One row for each FTP site (Tag = its FTP)
         internal ListView lvFiles;                         //One row for each file of the listed folder (Tag = its FileInf)
         internal List<StructError> errorList = new List<StructError>();   //The failed uploads, for Retry
