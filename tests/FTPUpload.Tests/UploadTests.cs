@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -18,7 +19,7 @@ namespace FTPUpload.Tests
         //A local folder with a.txt (30 bytes), sub/b.txt (10 bytes) and sub/c.txt (20 bytes), listed in the window
         private static MainForm Listed(MainForm form)
         {
-            string strDir = Path.Combine(Path.GetTempPath(), "ftpupload-" + System.Guid.NewGuid().ToString("N"));
+            string strDir = Path.Combine(Path.GetTempPath(), "ftpupload-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(strDir, "sub"));
             File.WriteAllText(Path.Combine(strDir, "a.txt"), new string('a', 30));
             File.WriteAllText(Path.Combine(strDir, "sub", "b.txt"), new string('b', 10));
