@@ -321,11 +321,12 @@ namespace FTPNameSpace
         {
             FileInfo fileInfo = new FileInfo(filename);
             FtpWebRequest ftpWebRequest;
-            FileStream fileStream = fileInfo.OpenRead();                 //Open local file
+            FileStream fileStream = null;
             CreateDir(dir);                                              //Create the directory in case it doesn't exist
 
             try
             {
+                fileStream = fileInfo.OpenRead();                        //Open local file
                 if (ftpPort == 21)
                 {
                     ftpWebRequest = (FtpWebRequest)WebRequest.Create(new Uri("ftp://" + ftpServerIP + dir + "/" + fileInfo.Name));
@@ -365,7 +366,8 @@ namespace FTPNameSpace
             }
             catch (Exception ex)
             {
-                fileStream.Close();
+                if (fileStream != null)
+                    fileStream.Close();
 
                 StringBuilder logMessage = new StringBuilder(DateTime.Now.ToString("hh:mm:ss"));
                 logMessage.AppendFormat("\tFTP: {0} ErrorMessage: {1}", ftpSection, ex.Message);

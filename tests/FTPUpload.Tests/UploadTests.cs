@@ -75,6 +75,22 @@ namespace FTPUpload.Tests
         }
 
         [Fact]
+        public void ALocalFileGoneSinceTheListIsKeptAsAFailedUpload()
+        {
+            MainForm form = Listed(FtpServerFixture.NewForm(server.Site("Gone", "secret", "/gone")));
+            ((FTP)form.lvSites.Items[0].Tag).Checked = true;
+            Tick(form, "a.txt");
+            Tick(form, "b.txt");
+            FileInf gone = (FileInf)form.lvFiles.Items.Cast<ListViewItem>().First(item => ((FileInf)item.Tag).Name == "a.txt").Tag;
+            File.Delete(gone.FullName);
+
+            form.UploadFiles();
+
+            Assert.Equal(gone.FullName, Assert.Single(form.errorList).strSource);
+            Assert.True(File.Exists(Path.Combine(server.strRoot, "gone", "sub", "b.txt")));
+        }
+
+        [Fact]
         public void ListHoldsTheSubfoldersFilesAndAMissingFolderNone()
         {
             MainForm form = Listed(FtpServerFixture.NewForm(""));
