@@ -104,7 +104,7 @@ namespace FTPNameSpace
             }
             else
             {
-                string items = Marshal.PtrToStringAnsi(pReturnedString, nLength).ToString();
+                string items = Marshal.PtrToStringAnsi(pReturnedString, nLength);
                 Marshal.FreeCoTaskMem(pReturnedString);      //Release memory
                 //Convert string into array
                 string strValid = items.Substring(0, items.Length - 1);
@@ -125,7 +125,7 @@ namespace FTPNameSpace
             //Use a maximum of 255 characters so that you don’t waste resources.
             StringBuilder temp = new StringBuilder(255);
 
-            int i = GetPrivateProfileString(Section, Key, strDef, temp, 255, strFilePath);
+            GetPrivateProfileString(Section, Key, strDef, temp, 255, strFilePath);
 
             return temp.ToString();
 
@@ -141,11 +141,7 @@ namespace FTPNameSpace
         public int ReadInt(string Section, string Key, int iDef)
         {
 
-            StringBuilder temp = new StringBuilder(255);
-
-            int i = GetPrivateProfileInt(Section, Key, iDef, strFilePath);
-
-            return i;
+            return GetPrivateProfileInt(Section, Key, iDef, strFilePath);
 
         }
 
