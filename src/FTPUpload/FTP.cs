@@ -200,7 +200,6 @@ namespace FTPNameSpace
 
                 FtpWebResponse response = (FtpWebResponse)ftpWebRequest.GetResponse();
                 Stream ftpStream = response.GetResponseStream();
-                long fileSize = response.ContentLength;
 
                 int bufferSize = 2048;
                 byte[] buffer = new byte[bufferSize];
